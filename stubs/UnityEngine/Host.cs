@@ -126,7 +126,7 @@ public static class Host
         for (int i = 0; i < frames; i++) Step(step);
     }
 
-    /// <summary>One frame: triggers, Start, Update, coroutines, engine components, LateUpdate, then destroys and a scene load.</summary>
+    /// <summary>One frame: Start, triggers, Update, coroutines, engine components, LateUpdate, then destroys and a scene load.</summary>
     public static void Step(float seconds = 1f / 60f)
     {
         frame++;
@@ -137,8 +137,8 @@ public static class Host
         Input.Down.Clear(); Input.Down.UnionWith(pendingKeys); pendingKeys.Clear();
         Input.MouseDown.Clear(); Input.MouseDown.UnionWith(pendingClicks); pendingClicks.Clear();
 
-        Physics.Step();
         foreach (var c in Live()) if (c is MonoBehaviour mb && mb.awoken && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Message(mb, "Start"); }
+        Physics.Step();
         foreach (var c in Live()) if (c is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled) Message(mb, "Update");
         foreach (var co in coroutines.ToArray())
         {
