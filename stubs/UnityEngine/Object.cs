@@ -183,7 +183,6 @@ namespace UnityEngine
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => scale; set => scale = value; }
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public int childCount => children.Count;
 
         public Vector3 position
         {
@@ -212,8 +211,6 @@ namespace UnityEngine
             local = Quaternion.Inverse(localRot) * local;
             return new Vector3(local.x / scale.x, local.y / scale.y, local.z / scale.z);
         }
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {

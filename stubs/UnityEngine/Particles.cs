@@ -28,7 +28,6 @@ namespace UnityEngine
 
             public float constantMin, constantMax, curveMultiplier;
             public AnimationCurve curve;
-            public float constant { get => constantMax; set => constantMax = value; }
         }
 
         [Serializable]

@@ -19,19 +19,16 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, Shader> registered = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         internal readonly HashSet<string> properties;
 
-        /// <summary>For the host: a shader with the given property names, found later by Find(name).</summary>
+        /// <summary>For the host: a shader with the given property names.</summary>
         public Shader(string name, params string[] properties)
         {
             this.name = name;
             this.properties = new HashSet<string>(properties ?? new string[0]);
-            registered[name] = this;
         }
 
-        public static Shader Find(string name) => registered.TryGetValue(name, out var s) && s != null ? s : null;
         public static int PropertyToID(string name) => ids.TryGetValue(name, out var id) ? id : ids[name] = ids.Count + 1;
     }
 
@@ -84,8 +81,7 @@ namespace UnityEngine
         public Color GetPixel(int x, int y)
         {
             if (width <= 0 || height <= 0) return default;
-            if (wrapMode == TextureWrapMode.Repeat) { x = ((x % width) + width) % width; y = ((y % height) + height) % height; }
-            else { x = Math.Clamp(x, 0, width - 1); y = Math.Clamp(y, 0, height - 1); }
+            x = Math.Clamp(x, 0, width - 1); y = Math.Clamp(y, 0, height - 1);
             return pixels[y * width + x];
         }
     }
@@ -99,9 +95,6 @@ namespace UnityEngine
     {
         GradientColorKey[] colors = { new GradientColorKey(new Color(1f, 1f, 1f, 1f), 0f), new GradientColorKey(new Color(1f, 1f, 1f, 1f), 1f) };
         GradientAlphaKey[] alphas = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientColorKey[] colorKeys { get => (GradientColorKey[])colors.Clone(); set => SetKeys(value, alphas); }
-        public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])alphas.Clone(); set => SetKeys(colors, value); }
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
@@ -117,7 +110,7 @@ namespace UnityEngine
         float Channel(float time, Func<int, float> valueOf) => Interpolate(colors.Length, k => colors[k].time, valueOf, time, 1f);
 
         /// <summary>Linear between the keys around t (sorted by time), clamped at the ends; `none` without keys.</summary>
-        internal static float Interpolate(int count, Func<int, float> timeOf, Func<int, float> valueOf, float t, float none)
+        static float Interpolate(int count, Func<int, float> timeOf, Func<int, float> valueOf, float t, float none)
         {
             if (count == 0) return none;
             if (t <= timeOf(0)) return valueOf(0);
@@ -132,21 +125,12 @@ namespace UnityEngine
 
     public struct Keyframe { public float time; public float value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
 
-    /// <summary>Keys interpolated linearly, clamped at the ends.</summary>
+    /// <summary>Keys kept as given; nothing here evaluates a curve.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        Keyframe[] keyframes;
-
+        public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])keyframes.Clone();
-            set { keyframes = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(keyframes, (a, b) => a.time.CompareTo(b.time)); }
-        }
-
-        public float Evaluate(float time) => Gradient.Interpolate(keyframes.Length, k => keyframes[k].time, k => keyframes[k].value, time, 0f);
     }
 
     public class Mesh : Object
