@@ -123,7 +123,12 @@ public class Menu : MonoBehaviour
             settingsPanel.SetActive(false);
         }
 
-        // Resuming always closes settings as well, so no panel stays over gameplay.
+        if (aboutPanel != null)
+        {
+            aboutPanel.SetActive(false);
+        }
+
+        // Resuming always closes settings and about as well, so no panel stays over gameplay.
         SetCursor(false);
     }
 

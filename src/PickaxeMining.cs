@@ -149,7 +149,7 @@ public class PickaxeMining : MonoBehaviour
             equippedVisual.SetActive(false);
             if (BehaviorVisual != null)
             {
-                BehaviorVisual.SetActive(true);
+                BehaviorVisual.SetActive(inventory != null && inventory.HasItem(pickaxeItem));
             }
         }
     }

@@ -24,7 +24,8 @@ public class PlayerHunger : MonoBehaviour
     private void Start()
     {
         hunger = maxHunger;
-        hungerBar.maxValue = maxHunger;
+        if (hungerBar != null)
+            hungerBar.maxValue = maxHunger;
         UpdateUI();
     }
 

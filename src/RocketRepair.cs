@@ -135,7 +135,8 @@ public class RocketRepair : MonoBehaviour, IInteractable
         // collider is found.
         particlePosition = transform.position + particleUp;
 
-        var surfaceCollider = GetComponent<Collider>() ?? GetComponentInChildren<Collider>();
+        var surfaceCollider = GetComponent<Collider>();
+        if (surfaceCollider == null) surfaceCollider = GetComponentInChildren<Collider>();
         if (surfaceCollider == null) return;
 
         var bounds = surfaceCollider.bounds;

@@ -98,6 +98,13 @@ public class MenuTests : GameTest
         Press(KeyCode.Escape);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(pause.activeSelf);
+
+        // Resuming from the about panel closes it too.
+        Press(KeyCode.Escape);
+        menu.ToggleAbout();
+        Press(KeyCode.Escape);
+        Assert.False(about.activeSelf || pause.activeSelf || player.IsMenuOpen);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     }
 
     [Fact]
