@@ -78,7 +78,7 @@ public static class InteractionParticles {
 		up = up.sqrMagnitude > 0.001f ? up.normalized : Vector3.up;
 		var s = GetStyle(effect);
 		// Steam alone fades in and grows; every other effect starts opaque and shrinks.
-		bool up_gas = effect == InteractionParticleEffect.Steam;
+		bool isSteam = effect == InteractionParticleEffect.Steam;
 		// Built inactive so no module runs before it is fully configured.
 		var go = new GameObject(effect + " Particles"); go.SetActive(false);
 		// The cone emits along local forward, so forward is turned to up. The 0.04 lift scaled by
@@ -106,12 +106,12 @@ public static class InteractionParticles {
 		var direction = up * s.acceleration * scale; force.x = direction.x; force.y = direction.y; force.z = direction.z;
 		var col = ps.colorOverLifetime; col.enabled = true;
 		var gradient = new Gradient(); gradient.SetKeys(new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) },
-			new[] { new GradientAlphaKey(up_gas ? 0f : 1f, 0f), new GradientAlphaKey(1f, up_gas ? 0.2f : 0.1f), new GradientAlphaKey(0.8f, 0.55f), new GradientAlphaKey(0f, 1f) });
+			new[] { new GradientAlphaKey(isSteam ? 0f : 1f, 0f), new GradientAlphaKey(1f, isSteam ? 0.2f : 0.1f), new GradientAlphaKey(0.8f, 0.55f), new GradientAlphaKey(0f, 1f) });
 		col.color = gradient;
 		var ss = ps.sizeOverLifetime; ss.enabled = true;
 		// Multipliers on start size. Steam goes from 0.45 to 1.9, while others pop to full size by
 		// 12% of life and shrink to 0.1.
-		ss.size = new ParticleSystem.MinMaxCurve(1f, up_gas ? new AnimationCurve(new Keyframe(0f, 0.45f), new Keyframe(0.5f, 1.2f), new Keyframe(1f, 1.9f))
+		ss.size = new ParticleSystem.MinMaxCurve(1f, isSteam ? new AnimationCurve(new Keyframe(0f, 0.45f), new Keyframe(0.5f, 1.2f), new Keyframe(1f, 1.9f))
 			: new AnimationCurve(new Keyframe(0f, 0.65f), new Keyframe(0.12f, 1f), new Keyframe(1f, 0.1f)));
 		// Spin is turned off for stretched particles, whose shape follows their velocity.
 		var rot = ps.rotationOverLifetime; rot.enabled = !s.stretch; rot.z = new ParticleSystem.MinMaxCurve(-1.5f, 1.5f);

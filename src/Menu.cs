@@ -158,13 +158,13 @@ public class Menu : MonoBehaviour
             return;
         }
 
-        bool openCredits = !aboutPanel.activeSelf;
+        bool openAbout = !aboutPanel.activeSelf;
 
-        aboutPanel.SetActive(openCredits);
+        aboutPanel.SetActive(openAbout);
 
         if (pausePanel != null && isPaused)
         {
-            pausePanel.SetActive(!openCredits);
+            pausePanel.SetActive(!openAbout);
         }
 
     }

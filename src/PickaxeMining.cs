@@ -268,16 +268,16 @@ public class PickaxeMining : MonoBehaviour
         point = default;
         // A tiny sphere at the origin finds anything the origin already sits inside, which a ray
         // starting there would not report.
-        int wrongOverlapCount = Physics.OverlapSphereNonAlloc(origin, 0.02f, originOverlaps, ~0,
-                                                              QueryTriggerInteraction.Ignore);
+        int overlapCount = Physics.OverlapSphereNonAlloc(origin, 0.02f, originOverlaps, ~0,
+                                                         QueryTriggerInteraction.Ignore);
         // A full buffer may have dropped overlaps, so the result is treated as blocked rather than
         // trusted.
-        if (wrongOverlapCount == originOverlaps.Length)
+        if (overlapCount == originOverlaps.Length)
         {
             return false;
         }
 
-        for (int i = 0; i < wrongOverlapCount; i++)
+        for (int i = 0; i < overlapCount; i++)
         {
             // Being embedded in any collider other than the character or the target deposit blocks
             // the hit.

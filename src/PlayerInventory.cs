@@ -33,9 +33,9 @@ public class PlayerInventory : MonoBehaviour
 
     private void Awake()
     {
-        var audioSource = new GameObject("Pickup Audio");
-        audioSource.transform.SetParent(transform, false);
-        pickupAudioSource = audioSource.AddComponent<AudioSource>();
+        var audioObject = new GameObject("Pickup Audio");
+        audioObject.transform.SetParent(transform, false);
+        pickupAudioSource = audioObject.AddComponent<AudioSource>();
         pickupAudioSource.playOnAwake = false;
         pickupAudioSource.loop = false;
         // A spatial blend of 0 plays the pickup sound as 2D, at the same volume wherever the
