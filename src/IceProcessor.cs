@@ -178,7 +178,7 @@ public class IceProcessor : MonoBehaviour, IInteractable
             long amount = Mathf.Max(1, selected == smallIce ? smallIceUnits : largeIceUnits);
             // Refuses ice that would push iceUnits past int.MaxValue; the comparison is done in
             // long so it cannot overflow itself.
-            return (long)iceUnits <= int.MaxValue - amount;
+            return iceUnits <= int.MaxValue - amount;
         }
         return selected == emptyCartridge && emptyCartridges < CartridgeCapacity;
     }

@@ -514,7 +514,7 @@ public class PlayerHints : MonoBehaviour
         // letter, upper and lower case.
         return font != null
                && font.HasCharacters("АБВГДЕЁЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯабвгдеёжзийклмнопрстуфхцчшщъыьэюя",
-                                     out uint[] missingCharacters, true, true);
+                                     out _, true, true);
     }
 
     private void OnDisable()
